@@ -1,0 +1,106 @@
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using static Xamarin.Essentials.Permissions;
+
+namespace CrosswalkAssistant.Utils
+{
+    using System;
+    using System.Threading.Tasks;
+
+    public static class Utils
+    {
+        /// <summary>
+        /// Returns the final status; on iOS a permission that was already denied is returned as is,
+        /// without prompting.
+        /// </summary>
+        public static async Task<PermissionStatus> CheckAndRequestPermissionAsync<T>(T permission) where T : BasePermission
+        {
+            var status = await permission.CheckStatusAsync();
+            if (status != PermissionStatus.Granted)
+            {
+                // Prompt the user to turn on in settings
+                // On iOS once a permission has been denied it may not be requested again from the application
+                if (status == PermissionStatus.Denied && DeviceInfo.Platform == DevicePlatform.iOS)
+                    return status;
+
+                status = await permission.RequestAsync();
+            }
+            return status;
+        }
+
+        /// <summary>
+        /// Reads the status only and never prompts.
+        /// </summary>
+        public static Task<PermissionStatus> CheckPermissionAsync<T>(T permission) where T : BasePermission => permission.CheckStatusAsync();
+
+        /// <summary>
+        ///     runs on main thread]
+        ///     checks and/or requests all permissions
+        /// </summary>
+        /// <param name="permissions"> the specific permissions to be accessed </param>
+        public static async Task<bool> CheckAndRequestAllPermissionsGranted(BasePermission[] permissions)
+        {
+            // Starts at true, so an empty array gives true.
+            var permissionsGranted = true;
+            try
+            {
+                foreach (var permission in permissions)
+                {
+                    var status = await permission.CheckStatusAsync();
+                    if (status != PermissionStatus.Granted)
+                    {
+                        // Prompt the user to turn on in settings
+                        // On iOS once a permission has been denied it may not be requested again from the application
+                        if (status == PermissionStatus.Denied && DeviceInfo.Platform == DevicePlatform.iOS)
+                            continue;
+                        var newStatus = PermissionStatus.Unknown;
+                        // The request is started on the main thread and not awaited, so newStatus
+                        // is normally still Unknown when it is read below.
+                        Application.Current.Dispatcher.BeginInvokeOnMainThread(
+                                                       async () =>
+                                                       {
+                                                           newStatus = await permission.RequestAsync();
+                                                       });
+
+                        status = newStatus;
+                    }
+
+                    // Combined with ||, so once the value is true it stays true; only an exception
+                    // makes the result false.
+                    permissionsGranted = permissionsGranted || status == PermissionStatus.Granted;
+                }
+            }
+            catch (Exception)
+            {
+                permissionsGranted = false;
+            }
+
+            return permissionsGranted;
+        }
+
+        /// <summary>
+        /// True only if every permission is already granted; it never prompts, and any exception
+        /// gives false.
+        /// </summary>
+        public static async Task<bool> CheckAllPermissionsGranted(BasePermission[] permissions)
+        {
+            var permissionsGranted = true;
+            try
+            {
+                foreach (var permission in permissions)
+                {
+                    var status = await permission.CheckStatusAsync();
+                    // Uses &&, so a single permission that is not granted makes the whole result
+                    // false.
+                    permissionsGranted = permissionsGranted && status == PermissionStatus.Granted;
+                }
+            }
+            catch (Exception)
+            {
+                permissionsGranted = false;
+            }
+
+            return permissionsGranted;
+        }
+    }
+}
