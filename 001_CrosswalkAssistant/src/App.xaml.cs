@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 using CrosswalkAssistant.Services;
 using CrosswalkAssistant.Services.Implementations;
 using System.Collections.Generic;
-using CrosswalkAssistant.Services.Api;
 using Autofac;
 using System;
 

@@ -5,7 +5,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CrosswalkAssistant.ViewModels;
-using CrosswalkAssistant.Utils.Abstractions;
 
 namespace CrosswalkAssistant
 {

@@ -222,7 +222,7 @@ namespace CrosswalkAssistant
 
         public async Task ShowAlert(string message)
         {
-            await DisplayAlert(Resources.OoopsMessage, message, "OK");
+            await DisplayAlert(Properties.Resources.OoopsMessage, message, "OK");
         }
 
         protected override void OnAppearing()

@@ -1,0 +1,6 @@
+namespace CrosswalkAssistant.Media
+{
+    public interface IImageService
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace CrosswalkAssistant.Services
+{
+    public interface IAccessibilityManager
+    {
+        void AnnounceAccessibility(string text);
+    }
+}

@@ -1,0 +1,8 @@
+namespace CrosswalkAssistant.Services
+{
+    public interface IDisplayService
+    {
+        void SetBrightnessToMaxLevel();
+        void RevertBrightnessLevel();
+    }
+}

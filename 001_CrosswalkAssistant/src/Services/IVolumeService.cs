@@ -1,0 +1,8 @@
+namespace CrosswalkAssistant.Services
+{
+    public interface IVolumeService
+    {
+        void SetVolumeToMaxLevel();
+        void RevertVolumeLevel();
+    }
+}
