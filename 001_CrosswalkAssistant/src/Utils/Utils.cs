@@ -65,9 +65,9 @@ namespace CrosswalkAssistant.Utils
                         status = newStatus;
                     }
 
-                    // Combined with ||, so once the value is true it stays true; only an exception
-                    // makes the result false.
-                    permissionsGranted = permissionsGranted || status == PermissionStatus.Granted;
+                    // Uses &&, so a single permission that is not granted makes the whole result
+                    // false.
+                    permissionsGranted = permissionsGranted && status == PermissionStatus.Granted;
                 }
             }
             catch (Exception)

@@ -37,7 +37,7 @@ namespace CrosswalkAssistant.Services.Implementations
 
         public LocationService()
         {
-            _geoServer = new RestClient(GeohostingApiUrl);
+            _geoServer = new RestClient(Environment.GetEnvironmentVariable("GEOHOSTING_API_URL") ?? GeohostingApiUrl);
             _geoServer.UseNewtonsoftJson();
             ResetCancellationTrigger();
         }
