@@ -245,23 +245,22 @@ namespace Phone
                 index = n;
                 target = target.Substring(0, hash);
             }
-            var all = new List<Element>();
-            void Collect(Element e)
-            {
-                if (e is VisualElement v && !v.IsVisible)
-                    return;
-                all.Add(e);
-                foreach (var child in AndroidPlatform.Children(e))
-                    Collect(child);
-            }
-            if (AndroidPlatform.CurrentPage != null)
-                Collect(AndroidPlatform.CurrentPage);
+            var all = OnScreen().ToList();
             bool Named(Element e) =>
                 e.StyleId == target || AutomationProperties.GetName(e) == target
                 || (Property(e, "Text") ?? Property(e, "Title")) as string == target
                 || (Property(e, "Source") is FileImageSource file && (file.File == target || Path.GetFileNameWithoutExtension(file.File) == target));
             return all.Where(Named).Skip(index - 1).FirstOrDefault()
                    ?? (index == 1 ? all.OfType<Page>().Select(p => p.FindByName<Element>(target)).FirstOrDefault(e => e != null) : null);
+        }
+
+        /// <summary>The visible elements of the page shown, in screen order.</summary>
+        static IEnumerable<Element> OnScreen()
+        {
+            IEnumerable<Element> Visible(Element e) => e is VisualElement { IsVisible: false }
+                ? Enumerable.Empty<Element>()
+                : AndroidPlatform.Children(e).SelectMany(Visible).Prepend(e);
+            return AndroidPlatform.CurrentPage == null ? Enumerable.Empty<Element>() : Visible(AndroidPlatform.CurrentPage);
         }
 
         static IEnumerable<Element> SelfAndAncestors(Element element)
@@ -337,19 +336,10 @@ namespace Phone
 
         static string Link(string url)
         {
-            var web = new List<WebView>();
-            void Collect(Element e)
-            {
-                if (e is WebView w)
-                    web.Add(w);
-                foreach (var child in AndroidPlatform.Children(e))
-                    Collect(child);
-            }
-            if (AndroidPlatform.CurrentPage != null)
-                Collect(AndroidPlatform.CurrentPage);
-            if (web.Count == 0)
+            var web = OnScreen().OfType<WebView>().FirstOrDefault();
+            if (web == null)
                 return "no web view on screen";
-            return AndroidPlatform.Navigate(web[0], url) ? null : $"blocked {url}";
+            return AndroidPlatform.Navigate(web, url) ? null : $"blocked {url}";
         }
 
         static string Rotate(string degrees)
