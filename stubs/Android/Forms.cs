@@ -99,13 +99,18 @@ namespace Xamarin.Forms
         {
             Timer _timer;
 
-            protected override void EnableTimer() =>
+            protected override void EnableTimer()
+            {
+                _timer?.Dispose();
                 _timer = new Timer(_ => Looper.MainLooper.Post(() => SendSignals(-1)), null, 0, 16);
+                Platform.Android.Platform.IsAnimating = true;
+            }
 
             protected override void DisableTimer()
             {
                 _timer?.Dispose();
                 _timer = null;
+                Platform.Android.Platform.IsAnimating = false;
             }
         }
     }
@@ -176,6 +181,9 @@ namespace Xamarin.Forms.Platform.Android
         static readonly ConditionalWeakTable<WebView, string> Loaded = new ConditionalWeakTable<WebView, string>();
 
         public static Page CurrentPage { get; private set; }
+
+        /// <summary>True while an animation runs on the ticker.</summary>
+        public static bool IsAnimating { get; internal set; }
 
         /// <summary>The alert on screen, until the phone answers it.</summary>
         public static AlertArguments PendingAlert { get; set; }

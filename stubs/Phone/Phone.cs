@@ -88,7 +88,7 @@ namespace Phone
 
         string Settle()
         {
-            for (var i = 0; i < 3; i++)
+            for (var i = 0; i < 3 || (AndroidPlatform.IsAnimating && i < 30); i++)
             {
                 Looper.MainLooper.WaitIdle();
                 Thread.Sleep(100);
