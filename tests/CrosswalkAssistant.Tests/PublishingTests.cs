@@ -97,7 +97,8 @@ namespace CrosswalkAssistant.Tests
             service.ResumeService();
             service.SendRoadCrossingCoordinates(1).Wait();
             Assert.Equal(1, Count(Server, "GET"));
-            Assert.Equal(1, Count(Server, "POST"));
+            // The restarted server lost the point that the kept id names, so it is created anew.
+            Assert.Equal(2, Count(Server, "POST"));
             server.StopAsync().Wait();
         }
 

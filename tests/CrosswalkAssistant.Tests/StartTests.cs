@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xunit;
 
@@ -36,6 +37,20 @@ namespace CrosswalkAssistant.Tests
             LaunchAtMainPage();
             Assert.Contains("image phone.png", Do("tap phone"));
             Assert.Equal("Off", Preferences.Get("VideoCapture", ""));
+        }
+
+        class GrantedWhenAsked : Permissions.BasePermission
+        {
+            public override Task<PermissionStatus> CheckStatusAsync() => Task.FromResult(PermissionStatus.Denied);
+
+            public override Task<PermissionStatus> RequestAsync() => Task.FromResult(PermissionStatus.Granted);
+        }
+
+        [Fact]
+        public void APermissionGrantedWhenAskedCountsAsGranted()
+        {
+            Phone.Launch();
+            Assert.True(Utils.Utils.CheckAndRequestAllPermissionsGranted(new Permissions.BasePermission[] { new GrantedWhenAsked() }).Result);
         }
 
         [Fact]

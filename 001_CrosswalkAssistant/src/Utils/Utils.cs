@@ -53,16 +53,9 @@ namespace CrosswalkAssistant.Utils
                         // On iOS once a permission has been denied it may not be requested again from the application
                         if (status == PermissionStatus.Denied && DeviceInfo.Platform == DevicePlatform.iOS)
                             continue;
-                        var newStatus = PermissionStatus.Unknown;
-                        // The request is started on the main thread and not awaited, so newStatus
-                        // is normally still Unknown when it is read below.
-                        Application.Current.Dispatcher.BeginInvokeOnMainThread(
-                                                       async () =>
-                                                       {
-                                                           newStatus = await permission.RequestAsync();
-                                                       });
-
-                        status = newStatus;
+                        // The request runs on the main thread and is awaited, so the user's answer
+                        // is the status read below.
+                        status = await Device.InvokeOnMainThreadAsync(permission.RequestAsync);
                     }
 
                     // Uses &&, so a single permission that is not granted makes the whole result

@@ -43,31 +43,36 @@ namespace CrosswalkAssistant.ViewModels
                 // preference write.
                 if (value == _cameraSetting)
                     return;
-                // On is stored as Auto when both camera and microphone are granted, so the stored
-                // camera value is only ever Auto or Off.
-                if (value is TriStatePreferenceValue.Auto or TriStatePreferenceValue.On)
+                SetCameraSetting();
+
+                // The permission request is awaited, not blocked on: it needs the main thread that
+                // sets this property, so the setting changes when the user has answered.
+                async void SetCameraSetting()
                 {
-                    // Blocks on .Result inside a property setter, so the setter returns only after
-                    // the permission task finishes.
-                    if (Utils.Utils.CheckAndRequestAllPermissionsGranted(new BasePermission[] { new Camera(), new Microphone() }).Result)
-                        _cameraSetting = TriStatePreferenceValue.Auto;
+                    // On is stored as Auto when both camera and microphone are granted, so the stored
+                    // camera value is only ever Auto or Off.
+                    if (value is TriStatePreferenceValue.Auto or TriStatePreferenceValue.On)
+                    {
+                        if (await Utils.Utils.CheckAndRequestAllPermissionsGranted(new BasePermission[] { new Camera(), new Microphone() }))
+                            _cameraSetting = TriStatePreferenceValue.Auto;
+                        else
+                        {
+                            _cameraSetting = TriStatePreferenceValue.Off;
+                        }
+                    }
                     else
                     {
                         _cameraSetting = TriStatePreferenceValue.Off;
                     }
-                }
-                else
-                {
-                    _cameraSetting = TriStatePreferenceValue.Off;
-                }
 
-                OnPropertyChanged(nameof(CameraSetting));
-                OnPropertyChanged(nameof(CameraImage));
-                // Raised by name because no IsCameraAuto member exists here; a subclass or binding
-                // is expected to supply it.
-                OnPropertyChanged("IsCameraAuto");
+                    OnPropertyChanged(nameof(CameraSetting));
+                    OnPropertyChanged(nameof(CameraImage));
+                    // Raised by name because no IsCameraAuto member exists here; a subclass or binding
+                    // is expected to supply it.
+                    OnPropertyChanged("IsCameraAuto");
 
-                Preferences.Set("VideoCapture", _cameraSetting.ToString());
+                    Preferences.Set("VideoCapture", _cameraSetting.ToString());
+                }
             }
         }
 

@@ -95,8 +95,12 @@ namespace CrosswalkAssistant.Services.Implementations
                                         updateLocationRequest.AddJsonBody(new { Geometry = new { Coordinates = new[] {deviceLocation.Longitude, deviceLocation.Latitude}, Type = "Point" } });
                                         _geoServer.Execute(updateLocationRequest);
                                     }
+                                    // The point is gone from the server: it is created anew below.
+                                    else if (credentialsCheckResult.StatusCode == HttpStatusCode.NotFound)
+                                        _geoPointId = string.Empty;
                                 }
-                                else
+
+                                if (string.IsNullOrWhiteSpace(_geoPointId))
                                 {
                                     var sendRoadCrossingPointRequest = new RestRequest("features", Method.POST) { RequestFormat = DataFormat.Json };
                                     sendRoadCrossingPointRequest.AddJsonBody(new { Type = "Feature", Tag = "Pedestrian", Geometry = new { Coordinates = new[] {deviceLocation.Longitude, deviceLocation.Latitude}, Type = "Point" }, Properties = new { Tag = "Crosswalk", Source = $"{DeviceInfo.Platform} {DeviceInfo.VersionString}", Activation = crosswalkCounter } });
@@ -187,7 +191,7 @@ namespace CrosswalkAssistant.Services.Implementations
 
                 // Throws on a null last-known location when a cached location exists, and the
                 // catch then sets the result to null.
-                if (_cachedLocation != null && _cachedLocation.Accuracy > lastKnownLocation.Accuracy)
+                if (_cachedLocation != null && _cachedLocation.Accuracy < lastKnownLocation.Accuracy)
                     lastKnownLocation = _cachedLocation;
             }
             catch
