@@ -50,9 +50,9 @@ namespace CrosswalkAssistant.Droid.Effects
         }
 
         /// <summary>
-        /// Touch down runs the pressed command and touch up runs the released command, both with
-        /// the same parameter, so a command runs while the control is held. Cancel and move events
-        /// are ignored.
+        /// Touch down runs the pressed command and touch up or cancel runs the released command, both
+        /// with the same parameter, so a command runs while the control is held. Move events are
+        /// ignored.
         /// </summary>
         void Control_Touch(object sender, View.TouchEventArgs e)
         {
@@ -60,7 +60,7 @@ namespace CrosswalkAssistant.Droid.Effects
             {
                 PressedEffect.GetLongPressedCommand(Element)?.Execute(PressedEffect.GetLongParameter(Element));
             }
-            else if (e.Event.Action == Android.Views.MotionEventActions.Up)
+            else if (e.Event.Action == Android.Views.MotionEventActions.Up || e.Event.Action == Android.Views.MotionEventActions.Cancel)
             {
                 PressedEffect.GetLongRelesedCommand(Element)?.Execute(PressedEffect.GetLongParameter(Element));
             }

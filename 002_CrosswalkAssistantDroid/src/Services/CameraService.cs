@@ -78,6 +78,7 @@ namespace CrosswalkAssistant.Droid.Services
         public override void OnError(CameraDevice camera, CameraError error)
         {
             Log.Error("CameraService", error.ToString());
+            camera.Close();
             _recorder?.Reset();
         }
 
@@ -159,24 +160,28 @@ namespace CrosswalkAssistant.Droid.Services
             {
                 Log.Error(nameof(CameraService), e.Message);
                 _recorder?.Release();
+                _recorder = null;
                 return;
             }
             catch (IllegalStateException e)
             {
                 Log.Error(nameof(CameraService), e.Message ?? e.HResult.ToString());
                 _recorder?.Release();
+                _recorder = null;
                 return;
             }
             catch (IOException e)
             {
                 Log.Error(nameof(CameraService), e.Message);
                 _recorder?.Release();
+                _recorder = null;
                 return;
             }
             catch (Exception e)
             {
                 Log.Error(nameof(CameraService), e.Message);
                 _recorder?.Release();
+                _recorder = null;
                 return;
             }
         }
@@ -314,15 +319,22 @@ namespace CrosswalkAssistant.Droid.Services
                 if (IsRecording)
                 {
                     // Stop has to come before Reset and Release; the camera is then reconnected so
-                    // this process can release it.
-                    _recorder?.Stop();
-                    IsRecording = false;
-                    _recorder?.Reset();
-                    _recorder?.Release();
-                    _recorder = null;
-                    _oldCamera.Reconnect();
-                    _oldCamera.StopPreview();
-                    _oldCamera.Release();
+                    // this process can release it. Stop throws when nothing was recorded yet, and
+                    // the recorder and the camera are released all the same.
+                    try
+                    {
+                        _recorder?.Stop();
+                    }
+                    finally
+                    {
+                        IsRecording = false;
+                        _recorder?.Reset();
+                        _recorder?.Release();
+                        _recorder = null;
+                        _oldCamera.Reconnect();
+                        _oldCamera.StopPreview();
+                        _oldCamera.Release();
+                    }
                 }
             }
             catch (Java.Lang.Exception e)
@@ -350,13 +362,16 @@ namespace CrosswalkAssistant.Droid.Services
                 _oldCamera.Unlock();
 
                 SetupMediaRecorderOldStyle(_oldCamera, writeSubsequentFile, rotation);
+                if (_recorder == null)
+                    throw new IllegalStateException("MediaRecorder could not be prepared");
                 _recorder.Start();
                 IsRecording = true;
                 _recordingWithRotation = rotation;
             }
-            catch (CameraAccessException e)
+            catch (Exception e)
             {
                 Log.Error(nameof(CameraService), e.Message);
+                _oldCamera?.Release();
                 return;
             }
         }
