@@ -20,7 +20,7 @@ namespace CrosswalkAssistant
             InitializeComponent();
 
             // Only logs the error; it does not stop the process from terminating.
-            AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(HandleUnhandledException);
+            AppDomain.CurrentDomain.UnhandledException += HandleUnhandledException;
 
             InitMainPage(startPage);
         }
@@ -38,8 +38,7 @@ namespace CrosswalkAssistant
                 // A first run is detected only by the absence of the "LocationPublish" preference.
                 // If reading preferences throws, isFirst stays true and the explanation page is
                 // shown.
-                var b = Xamarin.Essentials.Preferences.ContainsKey("LocationPublish");
-                isFirst = !b;
+                isFirst = !Xamarin.Essentials.Preferences.ContainsKey("LocationPublish");
             }
             catch (Exception ex)
             {

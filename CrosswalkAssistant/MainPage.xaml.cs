@@ -49,9 +49,9 @@ namespace CrosswalkAssistant
                 {
                     var cameraService = DependencyService.Resolve<ICameraService>();
                     var recordsFolder = cameraService?.GetRecordsDirectory();
-                    var _thumbnailsFolder = new DirectoryInfo(Path.Combine(FileSystem.CacheDirectory, "KORThumbs"));
+                    var thumbnailsFolder = new DirectoryInfo(Path.Combine(FileSystem.CacheDirectory, "KORThumbs"));
 
-                    if (!_thumbnailsFolder.Exists) _thumbnailsFolder.Create();
+                    if (!thumbnailsFolder.Exists) thumbnailsFolder.Create();
                     if (recordsFolder != null && recordsFolder.GetFiles().Length > 0)
                     {
                         // Newest recordings come first, so the most recent videos get thumbnails
@@ -67,7 +67,7 @@ namespace CrosswalkAssistant
                                 // A thumbnail is stored under the same file name as its video, so
                                 // an existing file with that name means this video was already
                                 // handled and is skipped.
-                                if (_thumbnailsFolder.GetFiles(file.Name).Length > 0) continue;
+                                if (thumbnailsFolder.GetFiles(file.Name).Length > 0) continue;
                                 var mediaItem = await CrossMediaManager.Current.Extractor.CreateMediaItem(file);
                                 // Videos shorter than 200 ms are skipped; no frame is extracted
                                 // from them.
@@ -82,13 +82,13 @@ namespace CrosswalkAssistant
                                     // position.
                                     stream.Position = 0;
                                     using var fileStream =
-                                        File.Create(Path.Combine(_thumbnailsFolder.FullName, file.Name));
+                                        File.Create(Path.Combine(thumbnailsFolder.FullName, file.Name));
                                     await stream.CopyToAsync(fileStream);
                                 }
                             }
-                            catch (Exception ex)
+                            catch
                             {
-                                var msg = ex.Message;
+                                // ignored
                             }
                         }
                     }

@@ -53,10 +53,10 @@ namespace CrosswalkAssistant
                 {
                     // ContinueWith runs on a pool thread, so replacing MainPage must be marshalled
                     // back to the UI thread.
-                    Dispatcher.BeginInvokeOnMainThread(new Action(() =>
+                    Dispatcher.BeginInvokeOnMainThread(() =>
                     {
                         Application.Current.MainPage = new NavigationPage(new MainPage());
-                    }));
+                    });
                 });
             
             // Returning true stops the platform's default back navigation, leaving the MainPage

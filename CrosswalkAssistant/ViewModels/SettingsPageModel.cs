@@ -207,9 +207,9 @@ namespace CrosswalkAssistant.ViewModels
 
 			// Enum.Parse throws if the stored text is not a TriStatePreferenceValue name. Any
 			// value other than Auto counts as off.
-			var leaveStat = (TriStatePreferenceValue)Enum.Parse(typeof(TriStatePreferenceValue),
+			var locationPublishSetting = (TriStatePreferenceValue)Enum.Parse(typeof(TriStatePreferenceValue),
 				Preferences.Get("LocationPublish", TriStatePreferenceValue.Auto.ToString()));
-			this.LocationPublish = leaveStat == TriStatePreferenceValue.Auto;
+			this.LocationPublish = locationPublishSetting == TriStatePreferenceValue.Auto;
 		}
 
 	}

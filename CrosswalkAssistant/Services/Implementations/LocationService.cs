@@ -82,12 +82,12 @@ namespace CrosswalkAssistant.Services.Implementations
                                 // get current geo point from the server
                                 if (!string.IsNullOrWhiteSpace(_geoPointId))
                                 {
-                                    var credentialsCheckRequest = new RestRequest($"features/{_geoPointId}", Method.GET);
+                                    var pointCheckRequest = new RestRequest($"features/{_geoPointId}", Method.GET);
                                     // A GET confirms that the stored point still exists on the
                                     // server before the PUT updates it.
-                                    var credentialsCheckResult = _geoServer.Execute(credentialsCheckRequest);
+                                    var pointCheckResult = _geoServer.Execute(pointCheckRequest);
 
-                                    if (credentialsCheckResult.IsSuccessful)
+                                    if (pointCheckResult.IsSuccessful)
                                     {
                                         var updateLocationRequest = new RestRequest($"features/{_geoPointId}", Method.PUT) { RequestFormat = DataFormat.Json };
                                         // Coordinates are sent longitude first, then latitude,
@@ -96,7 +96,7 @@ namespace CrosswalkAssistant.Services.Implementations
                                         _geoServer.Execute(updateLocationRequest);
                                     }
                                     // The point is gone from the server: it is created anew below.
-                                    else if (credentialsCheckResult.StatusCode == HttpStatusCode.NotFound)
+                                    else if (pointCheckResult.StatusCode == HttpStatusCode.NotFound)
                                         _geoPointId = string.Empty;
                                 }
 
@@ -140,11 +140,11 @@ namespace CrosswalkAssistant.Services.Implementations
                         if (!string.IsNullOrWhiteSpace(_geoPointId))
                         {
                             var removeLocationRequest = new RestRequest($"features/{_geoPointId}", Method.DELETE);
-                            var sendLocationResult = _geoServer.Execute(removeLocationRequest);
+                            var removeLocationResult = _geoServer.Execute(removeLocationRequest);
 
                             // The id is cleared only on 204 No Content; after any other response
                             // the next delete tries again with the same id.
-                            if (sendLocationResult.StatusCode == HttpStatusCode.NoContent)
+                            if (removeLocationResult.StatusCode == HttpStatusCode.NoContent)
                                 _geoPointId = string.Empty;
                         }
 
